@@ -1334,7 +1334,7 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
             // Splits so that each ';', '#', '*', newline, '[' and ']' becomes its own token, with
             // text runs between them. The loop below turns a token of a backslash plus a bracket
             // into a literal bracket.
-            string[] a = Regex.Split(sNewLine, @"((?<=\;)|(?=\;)|(?<=\#)|(?=\#)|(?<=\*)|(?=\*)|(?<=\n)|(?=\n)|(?<=\\[)|(?=\\[)|(?<=\\])|(?=\\])|(?<=\[)|(?=\[)|(?<=\])|(?=\]))");
+            string[] a = Regex.Split(sNewLine, @"((?<=\;)|(?=\;)|(?<=\#)|(?=\#)|(?<=\*)|(?=\*)|(?<=\n)|(?=\n)|(?<=\\\[)|(?=\\\[)|(?<=\\\])|(?=\\\])|(?<=(?<!\\)\[)|(?<!\\)(?=\[)|(?<=(?<!\\)\])|(?<!\\)(?=\]))");
 
             bool bInTag = false;
             string sText = string.Empty;

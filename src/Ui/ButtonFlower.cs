@@ -38,6 +38,11 @@ namespace Ui {
 			oCG = gameObject.GetComponent<CanvasGroup>();
 			oButton = gameObject.GetComponent<Button>();
 			oButton.onClick.AddListener(Clicked);
+			// 上下にふわふわ浮く（Updateで再生と一時停止を切り替える）
+			oSequence = DOTween.Sequence();
+			oSequence.Append( gameObject.transform.DOLocalMoveY( gameObject.transform.localPosition.y + 10, 1.0f ) );
+			oSequence.Append( gameObject.transform.DOLocalMoveY( gameObject.transform.localPosition.y, 1.0f ) );
+			oSequence.SetLoops(-1);
 		}
 		
 		// Update is called once per frame

@@ -233,6 +233,11 @@ namespace DG.Tweening
             return To(target, duration, () => target.localPosition.x, f => target.localPosition = new Vector3(f, target.localPosition.y, target.localPosition.z), endValue);
         }
 
+        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration)
+        {
+            return To(target, duration, () => target.localPosition.y, f => target.localPosition = new Vector3(target.localPosition.x, f, target.localPosition.z), endValue);
+        }
+
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
         {
             return To(target, duration, () => target.vEuler, v => target.vEuler = v, endValue);

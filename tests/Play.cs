@@ -58,7 +58,11 @@ namespace Tests
         // Clicks the story on until f holds.
         protected static void ClickUntil(Func<bool> f)
         {
-            for (int i = 0; i < 20 && !f(); i++) Click(CLICKLAYER);
+            for (int i = 0; i < 20 && !f(); i++)
+            {
+                Host.Click(CLICKLAYER);
+                Host.Run(1.5f);
+            }
             Assert.True(f());
         }
 

@@ -54,6 +54,7 @@ namespace Tests
             Assert.Equal("Resources/scene/main", Host.Scene);
             Assert.Equal("ユウ", Novel.GetNovelVal("sPlayerName"));
             Assert.Equal("data/novel/01-01", User.sNovelSaveText);
+            Assert.Equal(0, User.nNovelSavePos);
         }
 
         [Fact]

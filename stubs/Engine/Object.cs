@@ -28,7 +28,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return o != null; }
         public override bool Equals(object o) { return (o is Object x) ? this == x : (o is null && bDestroyed); }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name; }
 
         // Only prefabs loaded from Resources are instantiated: they are built anew from their list.
         public static T Instantiate<T>(T original) where T : Object

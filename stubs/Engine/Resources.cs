@@ -115,7 +115,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         internal int nHandle;
-        public string name { get; internal set; }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -135,7 +134,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene()
         {
-            return new Scene { nHandle = Host.nScene, name = Host.sScene };
+            return new Scene { nHandle = Host.nScene };
         }
     }
 }

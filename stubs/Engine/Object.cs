@@ -68,7 +68,7 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type t)
         {
             foreach (GameObject go in Host.Objects())
-                foreach (Component c in go.aComponent)
+                foreach (Component c in go.GetComponentsInChildren<Component>(false))
                     if (t.IsInstanceOfType(c)) return c;
             return null;
         }

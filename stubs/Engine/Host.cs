@@ -46,8 +46,7 @@ namespace UnityEngine
         // One frame: pending Starts, Updates, the tweens, OnGUI, then the destroys and a scene load.
         public static void Frame()
         {
-            var a = new List<MonoBehaviour>();
-            foreach (GameObject go in Objects()) a.AddRange(go.GetComponentsInChildren<MonoBehaviour>(false));
+            List<MonoBehaviour> a = Behaviours();
             foreach (MonoBehaviour b in a) if (!b.bStarted && Live(b)) { b.bStarted = true; Send(b, "Start"); }
             foreach (MonoBehaviour b in a) if (b.bStarted && Live(b)) Send(b, "Update");
             DG.Tweening.DOTween.Update(Time.deltaTime);
@@ -112,8 +111,15 @@ namespace UnityEngine
         // Sends OnApplicationQuit to every object.
         public static void Quit()
         {
-            foreach (GameObject go in Objects())
-                foreach (MonoBehaviour b in go.GetComponentsInChildren<MonoBehaviour>(false)) Send(b, "OnApplicationQuit");
+            foreach (MonoBehaviour b in Behaviours()) Send(b, "OnApplicationQuit");
+        }
+
+        // The scripts on the active objects.
+        static List<MonoBehaviour> Behaviours()
+        {
+            var a = new List<MonoBehaviour>();
+            foreach (GameObject go in Objects()) a.AddRange(go.GetComponentsInChildren<MonoBehaviour>(false));
+            return a;
         }
 
         // The active root objects.

@@ -14,6 +14,7 @@ namespace Tests
             NewGame();
             Until(() => Shows("　"));
             Until(() => Shows("部屋にいた。"));
+            Assert.Equal("img/bg/bg-cushionroom", Find("/gm(Clone)/ui01/novel/bg").transform.GetChild(0).GetComponent<Image>().sprite.name);
             Assert.Equal("bgm001", Sound.GetBGM());
             Host.Run(1);
             Assert.True(Alpha(NOVEL + "message/next") > 0.5f);
@@ -183,7 +184,7 @@ namespace Tests
             Click("/ui/cg/01-02");
             Assert.Null(Find("/gm(Clone)/ui01/novel/chara/fi"));
             Click("/ui/cg/01-01");
-            Assert.NotNull(Find("/gm(Clone)/ui01/novel/chara/fi/face"));
+            Assert.Equal("img/cg/01-01", Find("/gm(Clone)/ui01/novel/chara/fi/face").GetComponent<Image>().sprite.name);
             Assert.Equal(1, Find("/gm(Clone)/ui01/novel/bg").transform.childCount);
             Assert.Equal(0, Alpha(NOVEL + "message"));
 

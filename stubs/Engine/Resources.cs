@@ -9,7 +9,8 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    // <path>.txt gives a TextAsset, <path>.prefab a prefab; anything else (art, sound) gives null.
+    // <path>.txt gives a TextAsset, <path>.prefab a prefab, <path>.png a Sprite named by the path;
+    // anything else (sound, missing art) gives null.
     public static class Resources
     {
         public static Object Load(string path)
@@ -17,6 +18,7 @@ namespace UnityEngine
             string s = Path.Combine(AppContext.BaseDirectory, "Resources", path);
             if (File.Exists(s + ".txt")) return new TextAsset(File.ReadAllText(s + ".txt"));
             if (File.Exists(s + ".prefab")) return new GameObject(Path.GetFileName(path), new Blueprint(s + ".prefab"));
+            if (File.Exists(s + ".png")) return new Sprite { name = path };
             return null;
         }
 
@@ -36,7 +38,8 @@ namespace UnityEngine
     /// A prefab or scene as a plain list, one object a line: its path ("ui/button/start"), then the
     /// type name of each component, each followed by the settings that the code relies on
     /// (field=value; a Button's onClick=Method calls Method on the nearest component up the
-    /// hierarchy that has it, as Unity's inspector wiring does). Lines starting with ';' are notes.
+    /// hierarchy that has it, as Unity's inspector wiring does; an Image's sprite=PATH is the
+    /// picture that Resources.Load gives for PATH). Lines starting with ';' are notes.
     /// </summary>
     internal class Blueprint
     {
@@ -103,6 +106,7 @@ namespace UnityEngine
                 float[] a = Array.ConvertAll(sValue.Split(','), s => float.Parse(s, CultureInfo.InvariantCulture));
                 v = (t == typeof(Vector2)) ? new Vector2(a[0], a[1]) : (t == typeof(Vector3)) ? new Vector3(a[0], a[1], a[2]) : (object)new Color(a[0], a[1], a[2], a[3]);
             }
+            else if (t == typeof(Sprite)) v = Resources.Load(sValue, t);
             else v = Convert.ChangeType(sValue, t, CultureInfo.InvariantCulture);
             if (f != null) f.SetValue(o, v);
             else p.SetValue(o, v);

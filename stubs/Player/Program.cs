@@ -40,20 +40,27 @@ static class Program
         Host.Quit();
     }
 
-    // The scene, each visible non-empty Text, the BGM, the volume and the screen mode.
+    // The scene, each visible non-empty Text, each visible Image that holds a picture, the BGM,
+    // the volume and the screen mode.
     static void Show()
     {
         Console.WriteLine("== " + Host.Scene);
         foreach (GameObject go in Host.Roots)
-            foreach (Text o in go.GetComponentsInChildren<Text>(false))
-                if (Visible(o)) Console.WriteLine(Path(o.transform) + ": " + o.text.Replace("\n", "\\n")
-                    + ((o.color.r < 1 || o.color.g < 1 || o.color.b < 1) ? "  (colour " + o.color + ")" : string.Empty));
+            foreach (Graphic o in go.GetComponentsInChildren<Graphic>(false))
+            {
+                if (!Visible(o)) continue;
+                if (o is Text oText && oText.text.Trim().Length > 0)
+                    Console.WriteLine(Path(o.transform) + ": " + oText.text.Replace("\n", "\\n")
+                        + ((o.color.r < 1 || o.color.g < 1 || o.color.b < 1) ? "  (colour " + o.color + ")" : string.Empty));
+                else if (o is Image oImage && oImage.sprite != null)
+                    Console.WriteLine(Path(o.transform) + ": picture " + oImage.sprite.name);
+            }
         Console.WriteLine("bgm: " + (Util.SingletonMonoBehaviour<Sound>.Instance?.GetBGM() ?? "none")
             + ", volume: " + AudioListener.volume + ", fullscreen: " + Screen.fullScreen + " " + Screen.width + "x" + Screen.height);
     }
 
-    // On screen (within the canvas), not faded out, and with some text.
-    static bool Visible(Text o)
+    // On screen (within the canvas) and not faded out.
+    static bool Visible(Graphic o)
     {
         float fAlpha = o.color.a;
         for (Transform t = o.transform; t != null; t = t.parent)
@@ -62,7 +69,7 @@ static class Program
             if (oCG != null) fAlpha *= oCG.alpha;
         }
         Vector3 v = o.transform.position;
-        return o.enabled && fAlpha > 0.01f && o.text.Trim().Length > 0
+        return o.enabled && fAlpha > 0.01f
             && Math.Abs(v.x) < Screen.width / 2 && Math.Abs(v.y) < Screen.height / 2;
     }
 

@@ -147,11 +147,13 @@ public class Sound : Util.SingletonMonoBehaviour<Sound> {
 	public void StopBGMFadeout(float fFadeTime, Util.Delegate.NoArg cb = null) {
 		if( null != oBGM ) {
 			// oBGM stays set until the fade finishes, so GetBGM still reports the fading track
-			// during the fade.
-			oBGM.oAS.DOFade( 0.0f, fFadeTime ).OnComplete(()=>{
-				oBGM.oAS.DOFade( oBGM.vol, 0.0f );
-				oBGM.oAS.Stop();
-				oBGM = null;
+			// during the fade. The end stops the track that faded, and clears oBGM only if no
+			// other track has started since.
+			SoundFile oItem = oBGM;
+			oItem.oAS.DOFade( 0.0f, fFadeTime ).OnComplete(()=>{
+				oItem.oAS.DOFade( oItem.vol, 0.0f );
+				oItem.oAS.Stop();
+				if( oBGM == oItem ) oBGM = null;
 				if( null != cb ) cb();
 			});
 		}

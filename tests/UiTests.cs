@@ -245,6 +245,20 @@ namespace Tests
             Assert.Null(o.GetBGM());
             Assert.False(a[3].isPlaying);
             Assert.Equal(3, n);
+
+            // A second fade-out, and a new track, while a fade-out runs.
+            o.PlayBGM("bgm001");
+            o.StopBGMFadeout(1, () => n++);
+            Host.Run(0.5f);
+            o.StopBGMFadeout(0.7f, () => n++);
+            Host.Run(0.7f);
+            Assert.Equal(5, n);
+            o.PlayBGM("bgm001");
+            o.StopBGMFadeout(0.5f, null);
+            o.PlayBGM("se003");
+            Host.Run(0.6f);
+            Assert.Equal("se003", o.GetBGM());
+            Assert.True(a[2].isPlaying);
         }
 
         [Fact]

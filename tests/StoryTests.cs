@@ -67,6 +67,9 @@ namespace Tests
         {
             NewGame();
             ClickUntil(() => Shows("……君は？"));
+            var oLog = new System.IO.StringWriter();
+            System.IO.TextWriter oErr = System.Console.Error;
+            System.Console.SetError(oLog);
             Assert.Null(Host.Click("/ui/button-title"));
             Host.Run(0.7f);
             Assert.Equal(TITLE, Host.Scene);
@@ -76,6 +79,11 @@ namespace Tests
             Assert.Null(Sound.GetBGM());
             Assert.Equal("data/novel/01-01", User.sNovelSaveText);
             Assert.True(User.nNovelSavePos > 0);
+
+            // The story's skip button poll ends with its scene.
+            Host.Run(2);
+            System.Console.SetError(oErr);
+            Assert.Equal(string.Empty, oLog.ToString());
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace Scene {
 		
 
 		private GameObject goNote;
+		private Sequence oSPoll;
 		
 		public override string GetPath() {
 			return "Resources/scene/main";
@@ -48,6 +49,7 @@ namespace Scene {
 				oS.Restart(true, -1.0f);
 			});
 			oS.Play();
+			oSPoll = oS;
 			
 			Util.SingletonMonoBehaviour<Novel>.Instance.Play(Util.SingletonMonoBehaviour<UserData>.Instance.sNovelSaveText, Util.SingletonMonoBehaviour<UserData>.Instance.nNovelSavePos, ()=>{
 				//終わったらタイトルに戻る
@@ -68,6 +70,11 @@ namespace Scene {
 		// Update is called once per frame
 		void Update () {
 
+		}
+		
+		//シーンを抜けたら見張りも止める
+		void OnDestroy () {
+			oSPoll.Kill();
 		}
 		
 		public class FiWord {

@@ -22,7 +22,7 @@ namespace Ui
         }
 
         // ---------------
-        void OnGUI ()
+        void Update ()
         {
             float scroll = Input.GetAxis ("Mouse ScrollWheel");
             if (scroll > 0f) {

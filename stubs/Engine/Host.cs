@@ -43,14 +43,13 @@ namespace UnityEngine
             Screen.SetResolution(1280, 720, false, 60);
         }
 
-        // One frame: pending Starts, Updates, the tweens, OnGUI, then the destroys and a scene load.
+        // One frame: pending Starts, Updates, the tweens, then the destroys and a scene load.
         public static void Frame()
         {
             List<MonoBehaviour> a = Behaviours();
             foreach (MonoBehaviour b in a) if (!b.bStarted && Live(b)) { b.bStarted = true; Send(b, "Start"); }
             foreach (MonoBehaviour b in a) if (b.bStarted && Live(b)) Send(b, "Update");
             DG.Tweening.DOTween.Update(Time.deltaTime);
-            foreach (MonoBehaviour b in a) if (b.bStarted && Live(b)) Send(b, "OnGUI");
             Object[] ao = aDestroy.ToArray();
             aDestroy.Clear();
             foreach (Object o in ao) Kill(o);
@@ -206,7 +205,11 @@ namespace UnityEngine
                 if (t.parent is null) aRoot.Remove(go);
                 else t.parent.aChild.Remove(t);
                 foreach (Transform child in t.aChild.ToArray()) Kill(child.gameObject);
-                foreach (Component c in go.aComponent) c.bDestroyed = true;
+                foreach (Component c in go.aComponent)
+                {
+                    if (c is MonoBehaviour b && b.bStarted) Send(b, "OnDestroy");
+                    c.bDestroyed = true;
+                }
             }
             else ((Component)o).gameObject.aComponent.Remove((Component)o);
         }

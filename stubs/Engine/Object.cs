@@ -164,7 +164,7 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
     }
 
-    // Awake, Start, Update, OnGUI and OnApplicationQuit are called by name, as Unity does.
+    // Awake, Start, Update, OnDestroy and OnApplicationQuit are called by name, as Unity does.
     public class MonoBehaviour : Behaviour
     {
         internal bool bStarted;

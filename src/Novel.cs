@@ -1066,8 +1066,10 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
             PlaySoundClick();
             Util.Delegate.NoArg cb = this.cbClicked;
             // The callback is cleared before it runs, so a click during it cannot run it twice.
-            // When no click is awaited, nothing happens and no sound plays.
+            // When no click is awaited, nothing happens and no sound plays. A pending auto click
+            // is for this wait, so it is dropped.
             this.cbClicked = null;
+            if (this.oSAuto != null) this.oSAuto.Kill(false);
             cb();
         }
     }
@@ -1717,7 +1719,10 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
         //Clone
         public ScenarioUnit Clone()
         {
-            return (ScenarioUnit)this.MemberwiseClone();
+            ScenarioUnit o = (ScenarioUnit)this.MemberwiseClone();
+            // パラメータも複製（スキップ中のtime=0を元のユニットに残さない）
+            if (this.TagParam != null) o.TagParam = new Dictionary<string, string>(this.TagParam);
+            return o;
         }
 
         //UserDataに保存された値を展開する

@@ -34,7 +34,7 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
     /// <summary>
     /// Seconds before auto mode simulates a click. 0 means skip mode.
     /// </summary>
-    private float bAutoSpeed = 0.5f;
+    private float fAutoSpeed = 0.5f;
     private Sequence oSAuto;
     private string sTextBuf = string.Empty;
 
@@ -470,11 +470,11 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
                     return;
                 };
 
-                // In auto mode a click is simulated after bAutoSpeed seconds.
+                // In auto mode a click is simulated after fAutoSpeed seconds.
                 if (this.bAuto)
                 {
                     this.oSAuto = DOTween.Sequence();
-                    this.oSAuto.AppendInterval(this.bAutoSpeed);
+                    this.oSAuto.AppendInterval(this.fAutoSpeed);
                     this.oSAuto.AppendCallback(delegate ()
                     {
                         OnClick();
@@ -515,7 +515,7 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
                 if (this.bAuto)
                 {
                     this.oSAuto = DOTween.Sequence();
-                    this.oSAuto.AppendInterval(this.bAutoSpeed);
+                    this.oSAuto.AppendInterval(this.fAutoSpeed);
                     this.oSAuto.AppendCallback(delegate ()
                     {
                         OnClick();
@@ -847,11 +847,11 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
                             });
                             for (int n4 = 0; n4 < goSelect.transform.childCount; n4++)
                             {
-                                GameObject yy = goSelect.transform.GetChild(n4).gameObject;
+                                GameObject goUnit = goSelect.transform.GetChild(n4).gameObject;
                                 CanvasGroup oCG = goSelect.transform.GetChild(n4).GetComponent<CanvasGroup>();
                                 oCG.DOFade(0.0f, 0.3f).OnComplete(delegate ()
                                 {
-                                    Destroy(yy);
+                                    Destroy(goUnit);
                                     oFlow.Pass(null, null);
                                 });
                             }
@@ -1078,7 +1078,7 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
     public void SetAuto(bool b, float f)
     {
         this.bAuto = b;
-        this.bAutoSpeed = f;
+        this.fAutoSpeed = f;
         // Turning auto on while a click is awaited advances at once.
         if (this.bAuto && (this.cbClicked != null))
         {
@@ -1096,11 +1096,11 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
     public bool IsAuto
     {
         // Speed 0 is reserved for skip mode.
-        get { return bAuto && (bAutoSpeed != 0.0f); }
+        get { return bAuto && (fAutoSpeed != 0.0f); }
     }
     public bool IsSkip
     {
-        get { return bAuto && (bAutoSpeed == 0.0f); }
+        get { return bAuto && (fAutoSpeed == 0.0f); }
     }
 
     //クリック音
@@ -1236,7 +1236,7 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
         this.aChara.Clear();
         this.aSelectUnit.Clear();
         this.bAuto = false;
-        this.bAutoSpeed = 0.5f;
+        this.fAutoSpeed = 0.5f;
         this.oSAuto = null;
     }
 

@@ -544,8 +544,8 @@ public class Novel : Util.SingletonMonoBehaviour<Novel>
                     Image oImageBG = goNewBG.AddComponent<Image>();
                     oImageBG.raycastTarget = false;
                     RectTransform oRectTransformBG = oImageBG.transform.GetComponent<RectTransform>();
-                    oRectTransformBG.sizeDelta = new Vector2(1280f, 720f);
-                    oRectTransformBG.localPosition = new Vector3(1280f, 0.0f, 0.0f);
+                    oRectTransformBG.sizeDelta = new Vector2(Game.Param.SCREEN_WIDTH, Game.Param.SCREEN_HEIGHT);
+                    oRectTransformBG.localPosition = new Vector3(Game.Param.SCREEN_WIDTH, 0.0f, 0.0f);
                     oImageBG.sprite = Resources.Load(sStorage, typeof(Sprite)) as Sprite;
                     oImageBG.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
                     oRectTransformBG.localPosition = new Vector3(0.0f, 0.0f, 0.0f);

@@ -45,14 +45,13 @@ namespace Scene {
 					GameObject.Find("/ui/cg/"+sCg+"/bg/label").SetActive(false);
 					GameObject.Find("/ui/cg/"+sCg).GetComponent<Button>().onClick.AddListener(()=>{
 						// インラインスクリプト
-						string _sCg = sCg;
 						// The picture is shown over a background and waits for a click, then both
 						// are hidden again.
 						string _sInlineScript =
 							"[import file=\"data/novel/define/chara\"]\r\n" +
 							"[bg_mod storage=\"img/bg/bg-cushionroom\" time=\"0.2\"]\r\n" +
 							"[hidemessage clicklayer=\"true\"]\r\n" +
-							"[chara_show name=fi face=\"hcg-" + _sCg + "\" time=\"0.5\"]\r\n" +
+							"[chara_show name=fi face=\"hcg-" + sCg + "\" time=\"0.5\"]\r\n" +
 							"[l]\r\n" +
 							"[hidemessage]\r\n" +
 							"[chara_hide name=fi time=\"0.5\"]\r\n" +

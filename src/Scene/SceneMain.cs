@@ -3,7 +3,6 @@ using UnityEngine;
 
 using DG.Tweening;
 
-using UnityEngine;
 using UnityEngine.UI;
 using Scene;
 
@@ -245,7 +244,7 @@ namespace Scene {
 			for( int i = 0 ; i < aFi.Count ; i++ ) {
 				
 				GameObject goItem = (GameObject)Resources.Load("prefab/ui/listviewitem-note");
-				GameObject goNew = GameObject.Instantiate(goItem) as GameObject;
+				GameObject goNew = GameObject.Instantiate(goItem);
 				goNew.transform.SetParent(goList.transform, false);
 
 				Transform oFrame = goNew.transform.Find("key");

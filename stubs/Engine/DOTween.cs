@@ -254,15 +254,3 @@ namespace DG.Tweening
         }
     }
 }
-
-namespace DG.Tweening.Core
-{
-    // Named by Novel.cs only; none of DOTween's core types is used.
-    public static class Unused {}
-}
-
-namespace DG.Tweening.Plugins.Options
-{
-    // Named by Novel.cs only; none of DOTween's plugin options is used.
-    public static class Unused {}
-}

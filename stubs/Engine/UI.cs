@@ -52,9 +52,3 @@ namespace UnityEngine.UI
         public float value { get; set; }
     }
 }
-
-namespace UnityEngine.UI.Extensions
-{
-    // The UI extensions package is named by ButtonFlower only; none of it is used.
-    public static class Unused {}
-}
